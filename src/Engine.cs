@@ -190,6 +190,14 @@ namespace SharpBot
 
         public void Start() {
             try {
+                // whatif identd is required on the connecting network ?
+                // The server asks for ident as soon as the bot connects, so identd starts first.
+                if (IdentdEnabled) {
+                    // Runs on its own static thread; a second call would throw, because a Thread
+                    // can only be started once.
+                    IdentServer.Start();
+                }
+
                 // attempt to  connect to server  and  set  streams
                 Console.WriteLine("Connecting to " + Server + " @ " + Port);
                 Socket = new TcpClient(Server, Port);
@@ -208,13 +216,6 @@ namespace SharpBot
                 // set up normal plugins
                 plugins = LoadPlugins(Path.DirectorySeparatorChar + "plugins", reader);
                 reader.plugins = plugins;
-					
-                // whatif identd is required on the connecting network ?
-                if (IdentdEnabled) {
-                    // Runs on its own static thread; a second call would throw, because a Thread
-                    // can only be started once.
-                    IdentServer.Start();
-                }
 
             } catch (Exception ex) {
                 Console.WriteLine(ex.Message + "||" + ex.Source);
