@@ -24,6 +24,8 @@ namespace SharpBot
         /// Call this to start the listener on the ident port
         /// </summary>
         public static void Start() {
+            // The identd answers only while the bot runs; it must not keep the process alive.
+            worker.IsBackground = true;
             worker.Start();
         }
 
@@ -64,13 +66,14 @@ namespace SharpBot
 
                         // Only the first line from each client is answered; the connection is then
                         // closed.
-                        newClient.Close();
                         break;
                     }
+                    newClient.Close();
                 }
-            } catch {
+            } catch (Exception ex) {
                 // Any socket error, such as the port already being in use, stops the listener for
                 // good.
+                Console.WriteLine("Identd stopped: " + ex.Message);
                 active = false;
             }
         }

@@ -117,7 +117,14 @@ namespace SharpBot
                                 Console.WriteLine(ex.Message + " " + ex.Source + " " + ex.StackTrace);
                             }
                         }
+                        // The server closed the connection: stop listening, so the process can end.
+                        if (line == null)
+                            active = false;
 					
+                    } catch (IOException ex) {
+                        // The connection broke, so it can be neither read nor written: stop listening.
+                        Console.WriteLine(ex.Message);
+                        active = false;
                     } catch (Exception ex) {
                         Console.WriteLine(ex.Message + " || " + ex.Source + " || " + ex.StackTrace);
                         // Errors are also reported to the #sharpbot channel, but only if the

@@ -310,9 +310,8 @@ namespace SharpBot
 	
 					currentIndex += 1;
 	
-					// Throws if the list was never initialised, which happens when Config.xml has
-					// no keys.
-					lastResult = (currentIndex < list.internalList.Length) ? true : false;
+					// A list that was never initialised, as when Config.xml has no keys, is empty.
+					lastResult = (list.internalList != null && currentIndex < list.internalList.Length) ? true : false;
 					return lastResult;
 				}
 	

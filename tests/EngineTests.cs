@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using SharpBotFramework;
 using Xunit;
 
 namespace SharpBot.Tests
@@ -114,6 +116,47 @@ namespace SharpBot.Tests
 			Assert.Equal("PRIVMSG nick :Usage: SharpBot Echo <text> says <text> back here", bot.Reader.ReadLine());
 			bot.Send(":nick!u@h PRIVMSG #sharpbot :SharpBot Echo hi");
 			Assert.Equal("PRIVMSG #sharpbot :hi", bot.Reader.ReadLine());
+		}
+	}
+
+	public class ConnectionEndTests
+	{
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void TheBotEndsWhenTheServerClosesOrBreaksTheConnection(bool reset)
+		{
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			TestConfig.Write(TestConfig.Shipped.Replace(">6667<", ">" + ((IPEndPoint)server.LocalEndpoint).Port + "<")
+				.Replace(">113<", ">" + RunningBot.FreePort() + "<"));
+			ProcessStartInfo start = new ProcessStartInfo("mono", "SharpBot.exe");
+			start.WorkingDirectory = LocalApp.LocalExecutionPath;
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			Process bot = Process.Start(start);
+			try {
+				Assert.True(server.Server.Poll(10000000, SelectMode.SelectRead), "The bot did not connect");
+				TcpClient client = server.AcceptTcpClient();
+				StreamReader reader = new StreamReader(client.GetStream());
+				StreamWriter writer = new StreamWriter(client.GetStream());
+				writer.Write("NOTICE * :hello\r\n");
+				writer.Flush();
+				Assert.Equal("NICK SharpBot", reader.ReadLine());
+				reader.ReadLine();
+
+				// with no linger time, closing resets the connection
+				if (reset)
+					client.Client.LingerState = new LingerOption(true, 0);
+				client.Client.Close();
+				Assert.True(bot.WaitForExit(10000), "The bot did not end");
+				Assert.Equal(0, bot.ExitCode);
+			} finally {
+				if (!bot.HasExited)
+					bot.Kill();
+				server.Stop();
+				TestConfig.Write(TestConfig.Shipped);
+			}
 		}
 	}
 }
