@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using SharpBotFramework;
 using System.Threading;
-using SharpBot;
 
 namespace SharpBot
 {
@@ -104,15 +103,15 @@ namespace SharpBot
 							    break;
 						    }
                             // evoke event
-						    SharpBotContext tempCOntext = new SharpBotContext (Engine.Nick, Engine.AlternateNick, Engine.RealName,	
+						    SharpBotContext context = new SharpBotContext (Engine.Nick, Engine.AlternateNick, Engine.RealName,	
 								Engine.QuitMessage, Engine.Port, Engine.Server, Engine.Channels, currentChannels, currentEngine.Connected, 
 								false, Engine.IdentifyToServer, Engine.IdentifyCommand);
 						
                             try {
                                 if (currentCommand.IsHelpRequest)
-                                    OnHelpReceived(currentCommand, tempCOntext);
+                                    OnHelpReceived(currentCommand, context);
                                 else
-                                    OnMessageReceived(currentCommand, tempCOntext);
+                                    OnMessageReceived(currentCommand, context);
                             } catch (Exception ex) {
                                 Console.WriteLine(ex.Message + " " + ex.Source + " " + ex.StackTrace);
                             }
