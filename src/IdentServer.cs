@@ -18,7 +18,7 @@ namespace SharpBot
         /// <summary>
         /// A single shared thread, so the ident listener can run only once per process.
         /// </summary>
-        private static Thread worker = new Thread(new ThreadStart(Listener));
+        private static Thread worker = new Thread(new ThreadStart(Listen));
 
         /// <summary>
         /// Call this to start the listener on the ident port
@@ -38,7 +38,7 @@ namespace SharpBot
         /// <summary>
         /// Listens for ident requests on the ident port
         /// </summary>
-        private static void Listener() {
+        private static void Listen() {
             try {
                 active = true;
                 // start up a tcp listener for ident port
@@ -59,10 +59,10 @@ namespace SharpBot
                     // grab routing information from the server
                     while ((requestString = reader.ReadLine()) != null) {
                         // the response string
-                        Byte[] Buffer = Encoding.ASCII.GetBytes(requestString + " : USERID : " + Engine.IdentdSystem + " : " + Engine.IdentdUser + "\r\n");
+                        Byte[] response = Encoding.ASCII.GetBytes(requestString + " : USERID : " + Engine.IdentdSystem + " : " + Engine.IdentdUser + "\r\n");
 
-                        netStream.Write(Buffer, 0, Buffer.Length);
-                        Console.WriteLine("Identd replied: " + Encoding.ASCII.GetString(Buffer));
+                        netStream.Write(response, 0, response.Length);
+                        Console.WriteLine("Identd replied: " + Encoding.ASCII.GetString(response));
 
                         // Only the first line from each client is answered; the connection is then
                         // closed.
