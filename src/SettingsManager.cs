@@ -60,7 +60,7 @@ namespace SharpBot
 			Settings.Dispose ();
 		}
 
-		#endregion Sigleton
+		#endregion Singleton
 		
 		public bool SettingsFileExists {
 			get {
@@ -131,7 +131,7 @@ namespace SharpBot
 		}
 		
 		
-		// container class for COnfig.xml entries
+		// container class for Config.xml entries
 		
 		public struct Setting
 		{
@@ -311,7 +311,7 @@ namespace SharpBot
 					currentIndex += 1;
 	
 					// A list that was never initialised, as when Config.xml has no keys, is empty.
-					lastResult = (list.internalList != null && currentIndex < list.internalList.Length) ? true : false;
+					lastResult = list.internalList != null && currentIndex < list.internalList.Length;
 					return lastResult;
 				}
 	
