@@ -66,10 +66,10 @@ namespace SharpBot
                 foreach (Type type in types) {
                     // for each type, grab its interfaces
                     Type[] interfaces = type.GetInterfaces();
-                    foreach (Type foundInterfaces in interfaces) {
+                    foreach (Type foundInterface in interfaces) {
                         // determine whether or not this loaded type can contain functions
                         // specified by the host
-                        if (foundInterfaces.ToString() == PluginType) {
+                        if (foundInterface.ToString() == PluginType) {
                             try {
                                 // dynamically add the pluging into the loaded collect
                                 // and create an instance of it
